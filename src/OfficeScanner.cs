@@ -140,9 +140,8 @@ namespace Fenriro.Infrastructure.MSOffice
                 }
                 else
                 {
-                    // This branch uses num, which is still 1 here, so it always exports the first
-                    // slide as 1.jpg whatever pageIndex holds.
-                    objPresSet.Slides[num].Export(string.Format("{0}{1}.jpg", fileEntity.ImagePath, num
+                    // Only slide pageIndex is exported, as <pageIndex>.jpg.
+                    objPresSet.Slides[pageIndex].Export(string.Format("{0}{1}.jpg", fileEntity.ImagePath, pageIndex
                         ), "JPG", 0, 0);
                 }
 

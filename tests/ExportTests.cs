@@ -48,6 +48,16 @@ namespace Fenriro.Infrastructure.MSOffice.Tests
         }
 
         [Fact]
+        public async Task ExportsOnlyTheSlideAsked()
+        {
+            var entity = Entity(Deck.Write(folder + "in/deck.pptx", 4));
+
+            Assert.True(await scanner.PowerPointToJpeg(entity, 3));
+
+            Assert.Equal(new[] { "3.jpg" }, Images());
+        }
+
+        [Fact]
         public void RefusesAMissingFileOrAnotherExtensionAtTheCall()
         {
             Assert.Equal("课件路径不存在!",
