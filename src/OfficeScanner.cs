@@ -326,7 +326,7 @@ namespace Fenriro.Infrastructure.MSOffice
                 // exception object.
                 Utils.WriteLog(new Exception(applicationName + "\\POWERPNT.EXE"), LogType.Info);
                 Process.Start(
-                    new ProcessStartInfo(applicationName + "\\POWERPNT.EXE", filePath)
+                    new ProcessStartInfo(applicationName + "\\POWERPNT.EXE", "\"" + filePath + "\"")
                 );
             }
             catch (Exception e)
