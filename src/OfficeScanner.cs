@@ -338,6 +338,34 @@ namespace Fenriro.Infrastructure.MSOffice
             }
         }
 
+        /// <summary>
+        /// 播放幻灯片: runs the deck as a slide show and returns its window handle, which the
+        /// navigation, video and click methods take; IntPtr.Zero if PowerPoint fails.
+        /// </summary>
+        /// <param name="filePath"></param>
+        public IntPtr PlayPptSlideShow(string filePath)
+        {
+            try
+            {
+                objApp = new ApplicationClass();
+                objApp.SlideShowNextSlide += ObjAppOnSlideShowNextSlide;
+                objApp.SlideShowNextClick += ObjAppOnSlideShowNextClick;
+                objApp.SlideShowEnd += pres => ClosePowerPoint?.Invoke(true);
+                objPresSet = objApp.Presentations.Open(filePath,
+                    MsoTriState.msoTrue, MsoTriState.msoTrue, MsoTriState.msoFalse);
+                objSss = objPresSet.SlideShowSettings;
+                objSss.Run();
+                var ptr = new IntPtr(objPresSet.SlideShowWindow.HWND);
+                listDictionary[ptr] = objPresSet;
+                return ptr;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, LogType.Error);
+                return IntPtr.Zero;
+            }
+        }
+
         private void ObjAppOnSlideShowNextSlide(SlideShowWindow wn)
         {
             // Reports (current show position, click count, click index) of the window that raised

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace Fenriro.Infrastructure.MSOffice.Tests
+{
+    public class SlideShowTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "/";
+        private readonly OfficeScanner scanner = new OfficeScanner();
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void TheHandleDrivesTheShowUntilItEnds()
+        {
+            var positions = new List<int>();
+            bool closed = false;
+            scanner.SlideShowNextSlide = (position, count, index) => positions.Add(position);
+            scanner.ClosePowerPoint = close => closed = close;
+            IntPtr show = scanner.PlayPptSlideShow(Deck.Write(folder + "deck.pptx", 3, videoSlide: 2));
+
+            Assert.False(scanner.IsVideoSlide(show));
+            scanner.NextSlide(show);
+            Assert.Equal(2, scanner.CurrentSliderIndex());
+            Assert.True(scanner.IsVideoSlide(show));
+            scanner.PlayVideo(show);
+            scanner.PauseVideo(show);
+            scanner.PreviousSlide(show);
+            scanner.GotoSlide(show, 3);
+            Assert.Equal(3, scanner.CurrentSliderIndex());
+            Assert.Equal(new[] { 2, 1, 3 }, positions);
+
+            Assert.False(closed);
+            scanner.NextSlide(show);
+            Assert.True(closed);
+        }
+
+        [Fact]
+        public void AnUnknownHandleOrAFileThatIsNoDeckGivesTheDefaults()
+        {
+            var unknown = new IntPtr(-1);
+            Assert.False(scanner.IsVideoSlide(unknown));
+            Assert.Equal(1, scanner.GetClickCount(unknown));
+            Assert.Equal(0, scanner.GetClickIndex(unknown));
+
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(folder + "deck.pptx", "not a deck");
+            Assert.Equal(IntPtr.Zero, scanner.PlayPptSlideShow(folder + "deck.pptx"));
+        }
+    }
+}
