@@ -95,7 +95,9 @@ namespace Fenriro.Infrastructure.MSOffice
         /// </summary>
         private bool PowerPointExportJpg(FileEntity fileEntity, int pageIndex, Action<int, int> progressEvent = null)
         {
-            objApp = new ApplicationClass();
+            // Locals, as in WordSaveAsPdf, so an export leaves the slide show's objApp and objPresSet alone.
+            var objApp = new ApplicationClass();
+            Presentation objPresSet = null;
             try
             {
                 // Opened read-only, untitled and without a window, so nothing is shown and the
@@ -151,6 +153,16 @@ namespace Fenriro.Infrastructure.MSOffice
             {
                 Utils.WriteLog(ex, LogType.Error);
                 return false;
+            }
+            finally
+            {
+                // The deck is closed on success, cancellation and failure; PowerPoint runs once, so it
+                // is quit only when it holds no other presentation, such as a show or a deck being edited.
+                objPresSet?.Close();
+                if (objApp.Presentations.Count == 0)
+                {
+                    objApp.Quit();
+                }
             }
         }
 
@@ -383,9 +395,9 @@ namespace Fenriro.Infrastructure.MSOffice
         /// </summary>
         public void DisposePpt()
         {
-            // Slideshow objects are released before the presentation is closed; objPresSet must be
-            // set whenever objApp is.
-            if (objApp != null)
+            // Slideshow objects are released before the presentation is closed, and cleared after,
+            // so a failed open or a second call finds nothing to close.
+            if (objPresSet != null)
             {
                 GC.Collect(); // 强制对 收集所有代。
                 GC.WaitForPendingFinalizers();
@@ -394,6 +406,9 @@ namespace Fenriro.Infrastructure.MSOffice
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(objPlayer);
                 objPresSet.Close();
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(objPresSet);
+                objSss = null;
+                objPlayer = null;
+                objPresSet = null;
             }
         }
 
@@ -572,8 +587,8 @@ namespace Fenriro.Infrastructure.MSOffice
 
         public int CurrentSliderIndex()
         {
-            // Uses the presentation opened for export, not the per-handle dictionary; it throws if
-            // no slideshow window exists.
+            // Uses the presentation of the last show played, not the per-handle dictionary; it throws
+            // if no slideshow window exists.
             return objPresSet.SlideShowWindow.View.CurrentShowPosition;
         }
 

@@ -28,6 +28,11 @@ namespace Microsoft.Office.Interop.PowerPoint
         public event Action<SlideShowWindow, Effect> SlideShowNextClick;
         public event Action<Presentation> SlideShowEnd;
 
+        /// <summary>Nothing runs to be ended here.</summary>
+        public void Quit()
+        {
+        }
+
         internal void OnSlideShowNextSlide(SlideShowWindow window) => SlideShowNextSlide?.Invoke(window);
         internal void OnSlideShowEnd(Presentation presentation) => SlideShowEnd?.Invoke(presentation);
     }
@@ -39,21 +44,27 @@ namespace Microsoft.Office.Interop.PowerPoint
     public class Presentations
     {
         private readonly Application application;
+        internal readonly List<Presentation> Opened = new List<Presentation>();
 
         internal Presentations(Application application)
         {
             this.application = application;
         }
 
+        public int Count => Opened.Count;
+
         public Presentation Open(string fileName, MsoTriState readOnly, MsoTriState untitled, MsoTriState withWindow)
         {
-            return new Presentation(application, fileName);
+            var presentation = new Presentation(application, fileName);
+            Opened.Add(presentation);
+            return presentation;
         }
     }
 
     public class Presentation
     {
         internal static readonly XNamespace P = "http://schemas.openxmlformats.org/presentationml/2006/main";
+        private readonly FileStream file;
 
         internal Presentation(Application application, string fileName)
         {
@@ -69,6 +80,9 @@ namespace Microsoft.Office.Interop.PowerPoint
                     .Select(m => new Slide(Load(zip, m.Value), width, height))
                     .ToList());
             }
+
+            // As PowerPoint does, the deck's file stays open, and cannot be written, until Close.
+            file = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
 
         internal Application Application { get; }
@@ -78,6 +92,8 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void Close()
         {
+            file.Dispose();
+            Application.Presentations.Opened.Remove(this);
         }
 
         private static XDocument Load(ZipArchive zip, string name)

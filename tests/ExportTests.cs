@@ -45,6 +45,8 @@ namespace Fenriro.Infrastructure.MSOffice.Tests
             Assert.Equal(folder + "deck/", entity.ImagePath);
             Assert.Equal(3, entity.Pages);
             Assert.Equal(new[] { Tuple.Create(3, 1), Tuple.Create(3, 2), Tuple.Create(3, 3) }, progress);
+            // PowerPoint has closed the deck, so it can be written again.
+            new FileStream(entity.Path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]
@@ -77,6 +79,7 @@ namespace Fenriro.Infrastructure.MSOffice.Tests
             Assert.False(await scanner.PowerPointToJpeg(entity, (n, k) => scanner.OfficeTokenSource.Cancel()));
 
             Assert.Equal(new[] { "1.jpg" }, Images());
+            new FileStream(entity.Path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
+using Fenriro.Infrastructure.Common.Entity;
 using Xunit;
 
 namespace Fenriro.Infrastructure.MSOffice.Tests
@@ -8,7 +10,12 @@ namespace Fenriro.Infrastructure.MSOffice.Tests
     public class SlideShowTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "/";
-        private readonly OfficeScanner scanner = new OfficeScanner();
+        private readonly OfficeScanner scanner;
+
+        public SlideShowTests()
+        {
+            scanner = new OfficeScanner(folder);
+        }
 
         public void Dispose()
         {
@@ -16,7 +23,7 @@ namespace Fenriro.Infrastructure.MSOffice.Tests
         }
 
         [Fact]
-        public void TheHandleDrivesTheShowUntilItEnds()
+        public async Task TheHandleDrivesTheShowUntilItEnds()
         {
             var positions = new List<int>();
             bool closed = false;
@@ -32,6 +39,8 @@ namespace Fenriro.Infrastructure.MSOffice.Tests
             scanner.PauseVideo(show);
             scanner.PreviousSlide(show);
             scanner.GotoSlide(show, 3);
+            // An export with the same scanner leaves the show alone.
+            Assert.True(await scanner.PowerPointToJpeg(new FileEntity { Path = Deck.Write(folder + "other.pptx", 1), Name = "other" }));
             Assert.Equal(3, scanner.CurrentSliderIndex());
             Assert.Equal(new[] { 2, 1, 3 }, positions);
 
@@ -51,6 +60,7 @@ namespace Fenriro.Infrastructure.MSOffice.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllText(folder + "deck.pptx", "not a deck");
             Assert.Equal(IntPtr.Zero, scanner.PlayPptSlideShow(folder + "deck.pptx"));
+            scanner.DisposePpt();
         }
     }
 }
