@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Word;
+using Fenriro.Infrastructure.Common;
 using Fenriro.Infrastructure.Common.Entity;
 
 namespace Fenriro.Infrastructure.MSOffice
@@ -38,12 +39,16 @@ namespace Fenriro.Infrastructure.MSOffice
                         dcImg.DrawImage(mf, 0, 0, img.Width, img.Height);
 
                     }
-                    img.Save(string.Format("{0}{1}{2}.jpg", _fileEntity.ImagePath, Path.DirectorySeparatorChar, _index));
+                    img.Save(string.Format("{0}{1}{2}.jpg", _fileEntity.ImagePath, Path.DirectorySeparatorChar, _index), ImageFormat.Jpeg);
+                    img.Dispose();
+                    mf.Dispose();
                     Clipboard.Clear();
+                    _dataObject = tmpObj;
                 }
             }
-            catch 
+            catch (Exception ex)
             {
+                Utils.WriteLog(ex, LogType.Error);
                 _dataObject = null;            
             }
         }
@@ -68,7 +73,7 @@ namespace Fenriro.Infrastructure.MSOffice
             //+消息循环就不用我们自己来重新编写了
             t.Start(content);
             // The caller blocks until the copy and save finish; the image is on disk once this
-            // returns.
+            // returns anything but null.
             t.Join();
             return tstart._dataObject;
         }

@@ -50,9 +50,11 @@ namespace Fenriro.Infrastructure.MSOffice
                         {
                             IntPtr hRes = SetClipboardData(14 /*CF_ENHMETAFILE*/, hEMF2);
                             bResult = hRes.Equals(hEMF2);
-                            CloseClipboard();
                         }
+                        CloseClipboard();
                     }
+                    // The clipboard owns the copy only once it has taken it.
+                    if (!bResult) DeleteEnhMetaFile(hEMF2);
                 }
                 // GetHenhmetafile leaves the Metafile unusable, so the handle is deleted here
                 // whether or not the clipboard step succeeded.
@@ -78,6 +80,10 @@ namespace Fenriro.Infrastructure.MSOffice
                         return new Metafile(hEMF2, true);
                     }
                 }
+                else
+                {
+                    CloseClipboard();
+                }
             }
             return null;
         }
@@ -85,10 +91,11 @@ namespace Fenriro.Infrastructure.MSOffice
         public static bool IsClipboardFormatAvailableFile(IntPtr hWnd)
         {
             // Returns true only when the clipboard opens and holds an enhanced metafile.
-            if (OpenClipboard(hWnd) && IsClipboardFormatAvailable(14))
+            if (OpenClipboard(hWnd))
             {
+                bool available = IsClipboardFormatAvailable(14);
                 CloseClipboard();
-                return true;
+                return available;
             }
 
             return false;
@@ -102,9 +109,10 @@ namespace Fenriro.Infrastructure.MSOffice
             if (!hEMF.Equals(new IntPtr(0)))
             {
                    // CopyEnhMetaFileA writes the metafile to filename; the returned handle only
-                   // signals success and is released at once.
+                   // signals success and is released at once, as is the handle GetHenhmetafile detached.
                    hEMF2 = CopyEnhMetaFileA(hEMF,filename);
                    DeleteEnhMetaFile(hEMF2);
+                   DeleteEnhMetaFile(hEMF);
                 if (hEMF2 != IntPtr.Zero)
                 {
                     return true;
