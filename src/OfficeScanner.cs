@@ -37,7 +37,7 @@ namespace Fenriro.Infrastructure.MSOffice
         /// which only the methods with a try block absorb.
         /// </summary>
         private readonly Dictionary<IntPtr, Presentation> listDictionary =
-            new System.Collections.Generic .Dictionary<IntPtr, Presentation>();
+            new Dictionary<IntPtr, Presentation>();
 
         public OfficeScanner(string courseWareMakingPath)
         {
@@ -401,11 +401,11 @@ namespace Fenriro.Infrastructure.MSOffice
             {
                 GC.Collect(); // 强制对 收集所有代。
                 GC.WaitForPendingFinalizers();
-                if (objSss != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(objSss);
+                if (objSss != null) Marshal.ReleaseComObject(objSss);
                 if (objPlayer != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(objPlayer);
+                    Marshal.ReleaseComObject(objPlayer);
                 objPresSet.Close();
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(objPresSet);
+                Marshal.ReleaseComObject(objPresSet);
                 objSss = null;
                 objPlayer = null;
                 objPresSet = null;
@@ -540,7 +540,7 @@ namespace Fenriro.Infrastructure.MSOffice
         {
             try
             {
-                ((Presentation)listDictionary[ptr]).SlideShowWindow.Activate();
+                listDictionary[ptr].SlideShowWindow.Activate();
                 listDictionary[ptr].SlideShowWindow.View.Next();
             }
             catch (Exception)
@@ -557,7 +557,7 @@ namespace Fenriro.Infrastructure.MSOffice
         {
             try
             {
-                ((Presentation)listDictionary[ptr]).SlideShowWindow.Activate();
+                listDictionary[ptr].SlideShowWindow.Activate();
                 listDictionary[ptr].SlideShowWindow.View.Previous();
             }
             catch (Exception ex)
@@ -575,7 +575,7 @@ namespace Fenriro.Infrastructure.MSOffice
         {
             try
             {
-                ((Presentation)listDictionary[ptr])?.SlideShowWindow.View.GotoSlide(pageIndex, MsoTriState.msoTrue);
+                listDictionary[ptr]?.SlideShowWindow.View.GotoSlide(pageIndex, MsoTriState.msoTrue);
             }
             catch (Exception ex)
             {
@@ -601,7 +601,7 @@ namespace Fenriro.Infrastructure.MSOffice
             {
                 if (listDictionary[ptr] != null)
                 {
-                    result = ((Presentation)listDictionary[ptr]).SlideShowWindow.View.GetClickCount();
+                    result = listDictionary[ptr].SlideShowWindow.View.GetClickCount();
                 }
             }
             catch (Exception ex)
@@ -619,7 +619,7 @@ namespace Fenriro.Infrastructure.MSOffice
             {
                 if (listDictionary[ptr] != null)
                 {
-                    result = ((Presentation)listDictionary[ptr]).SlideShowWindow.View.GetClickIndex();
+                    result = listDictionary[ptr].SlideShowWindow.View.GetClickIndex();
                 }
             }
             catch (Exception ex)
