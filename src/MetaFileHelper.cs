@@ -39,10 +39,10 @@ namespace Fenriro.Infrastructure.MSOffice
             bool bResult = false;
             IntPtr hEMF, hEMF2;
             hEMF = mf.GetHenhmetafile();
-            if (!hEMF.Equals(new IntPtr(0)))
+            if (!hEMF.Equals(IntPtr.Zero))
             {
-                hEMF2 = CopyEnhMetaFile(hEMF, new IntPtr(0));
-                if (!hEMF2.Equals(new IntPtr(0)))
+                hEMF2 = CopyEnhMetaFile(hEMF, IntPtr.Zero);
+                if (!hEMF2.Equals(IntPtr.Zero))
                 {
                     if (OpenClipboard(hWnd))
                     {
@@ -74,9 +74,9 @@ namespace Fenriro.Infrastructure.MSOffice
                     // before the returned Metafile takes ownership of the copy.
                     hEMF = GetClipboardData(format);
                     CloseClipboard();
-                    if (!hEMF.Equals(new IntPtr(0)))
+                    if (!hEMF.Equals(IntPtr.Zero))
                     {
-                        hEMF2 = CopyEnhMetaFile(hEMF, new IntPtr(0));
+                        hEMF2 = CopyEnhMetaFile(hEMF, IntPtr.Zero);
                         return new Metafile(hEMF2, true);
                     }
                 }
@@ -106,7 +106,7 @@ namespace Fenriro.Infrastructure.MSOffice
 
             IntPtr hEMF, hEMF2;
             hEMF = mf.GetHenhmetafile();
-            if (!hEMF.Equals(new IntPtr(0)))
+            if (!hEMF.Equals(IntPtr.Zero))
             {
                    // CopyEnhMetaFileA writes the metafile to filename; the returned handle only
                    // signals success and is released at once, as is the handle GetHenhmetafile detached.
