@@ -61,21 +61,21 @@ namespace Fenriro.Infrastructure.MSOffice
         
         public static IDataObject GetDataObject(Range content,FileEntity fileEntity,int index)
         {
-            var tstart = new ClipboardAsync(fileEntity,index);
-            var t = new Thread(tstart.ThGetDataObject);
+            var worker = new ClipboardAsync(fileEntity,index);
+            var thread = new Thread(worker.ThGetDataObject);
             // Clipboard and OLE calls require a single-threaded apartment, so the worker is set to
             // STA before it starts.
-            t.SetApartmentState(ApartmentState.STA);
+            thread.SetApartmentState(ApartmentState.STA);
             //这一看上去似乎是一个无用的调用,实际上是非常重要的一个调用, 具体原因是看上去这个线程函数运行结束后
             //对应的线程就终止了, 而被设为STAThread也就是说是UI线程, 而如果不让它退出函数的话, CPU将以0%
             //+运行来等待,在这里调用join()就相当于把内部的消息循环让它自己继续处理, 而让GetClipboardData()只
             //+需要做它自己就可以了,剪贴板的消息循环因为处理了COM消息机制,我们利用了剪贴板的COM操作,那么这个
             //+消息循环就不用我们自己来重新编写了
-            t.Start(content);
+            thread.Start(content);
             // The caller blocks until the copy and save finish; the image is on disk once this
             // returns anything but null.
-            t.Join();
-            return tstart._dataObject;
+            thread.Join();
+            return worker._dataObject;
         }
     }
 }

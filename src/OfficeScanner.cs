@@ -36,7 +36,7 @@ namespace Fenriro.Infrastructure.MSOffice
         /// Keyed by window handle; the indexer throws KeyNotFoundException for an unknown handle,
         /// which only the methods with a try block absorb.
         /// </summary>
-        private readonly Dictionary<IntPtr, Presentation> listDictionary =
+        private readonly Dictionary<IntPtr, Presentation> presentationsByHandle =
             new Dictionary<IntPtr, Presentation>();
 
         public OfficeScanner(string courseWareMakingPath)
@@ -253,17 +253,17 @@ namespace Fenriro.Infrastructure.MSOffice
             try
             {
                 //判断用户操作系统版本
-                RegistryKey reg1 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
+                RegistryKey localMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
                     Environment.Is64BitOperatingSystem
                         ? RegistryView.Registry64
                         : RegistryView.Registry32);
 
                 RegistryKey rkApp1_2013 =
-                    reg1.OpenSubKey(@"Software\Microsoft\Office\15.0\PowerPoint\InstallRoot");
+                    localMachine.OpenSubKey(@"Software\Microsoft\Office\15.0\PowerPoint\InstallRoot");
                 RegistryKey rkApp1_2016 =
-                    reg1.OpenSubKey(@"Software\Microsoft\Office\16.0\PowerPoint\InstallRoot");
+                    localMachine.OpenSubKey(@"Software\Microsoft\Office\16.0\PowerPoint\InstallRoot");
                 RegistryKey rkApp3 =
-                    reg1.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\powerpnt.exe");
+                    localMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\powerpnt.exe");
 
                 // PowerPoint counts as present if any of the 15.0 or 16.0 install roots or the App
                 // Paths entry exists.
@@ -273,23 +273,23 @@ namespace Fenriro.Infrastructure.MSOffice
                     return;
                 }
 
-                var rk1 = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser,
+                var currentUser = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser,
                     Environment.Is64BitOperatingSystem
                         ? RegistryView.Registry64
                         : RegistryView.Registry32);
                 // Installed VSTO add-ins are found by value names under the current user's
                 // SolutionMetadata key; both the main and authentication add-ins must be listed.
-                var officeAddIn = rk1.OpenSubKey(@"Software\Microsoft\VSTO\SolutionMetadata");
+                var officeAddIn = currentUser.OpenSubKey(@"Software\Microsoft\VSTO\SolutionMetadata");
                 if (officeAddIn != null)
                 {
-                    List<string> registryDict = officeAddIn.GetValueNames().ToList();
-                    if (!registryDict.Any(addIn => addIn.Contains("Fenriro.TeacherResearch.FenriroAddIn.vsto")))
+                    List<string> addInNames = officeAddIn.GetValueNames().ToList();
+                    if (!addInNames.Any(addIn => addIn.Contains("Fenriro.TeacherResearch.FenriroAddIn.vsto")))
                     {
                         message = "请安装示例教育 MS Office插件(点击右上角⚙ 插件安装)";
                         return;
                     }
 
-                    if (!registryDict.Any(addIn => addIn.Contains("Fenriro.TeacherResearch.FenriroAuthentication.vsto")))
+                    if (!addInNames.Any(addIn => addIn.Contains("Fenriro.TeacherResearch.FenriroAuthentication.vsto")))
                     {
                         message = "请安装示例教育 MS office Authentication插件(点击右上角⚙ 插件安装)";
                         return;
@@ -321,17 +321,17 @@ namespace Fenriro.Infrastructure.MSOffice
 
                 string encryptFileName = DESCryptoService.Encrypt(
                     IOHelper.GetFileName(filePath) + ".fenriro");
-                string filePath1 = authenticationPath + IOHelper.ClearInvalidFileName(encryptFileName);
+                string markerFilePath = authenticationPath + IOHelper.ClearInvalidFileName(encryptFileName);
 
                 // Edit mode creates an empty marker file in authenticationPath; view mode removes
                 // it.
                 if (isEdit)
                 {
-                    IOHelper.CreateFile(filePath1, "");
+                    IOHelper.CreateFile(markerFilePath, "");
                 }
                 else
                 {
-                    IOHelper.DeleteFile(filePath1);
+                    IOHelper.DeleteFile(markerFilePath);
                 }
 
                 // The launched executable path is logged at Info level by wrapping it in an
@@ -368,7 +368,7 @@ namespace Fenriro.Infrastructure.MSOffice
                 objSss = objPresSet.SlideShowSettings;
                 objSss.Run();
                 var ptr = new IntPtr(objPresSet.SlideShowWindow.HWND);
-                listDictionary[ptr] = objPresSet;
+                presentationsByHandle[ptr] = objPresSet;
                 return ptr;
             }
             catch (Exception ex)
@@ -419,11 +419,11 @@ namespace Fenriro.Infrastructure.MSOffice
         {
             int i = 40;
             //控制循环次数，以免等待时间过长  
-            bool isFind = false;
+            bool exited = false;
             //判断指定的进程是否还存在  
-            bool findFlag = false;
+            bool killed = false;
             SpinWait sw=new SpinWait();
-            while (!isFind && i-- > 0)
+            while (!exited && i-- > 0)
             {
                 //获取需要关闭的本进程名的进程  
                 Process[] process = Process.GetProcessesByName("POWERPNT");
@@ -432,7 +432,7 @@ namespace Fenriro.Infrastructure.MSOffice
                 {
                     // Kill is issued only on the first pass; later passes only wait for the
                     // processes to exit.
-                    if (!findFlag)
+                    if (!killed)
                     {
                         foreach (var p in process)
                         {
@@ -440,14 +440,14 @@ namespace Fenriro.Infrastructure.MSOffice
                             p.Dispose();
                         }
 
-                        findFlag = true;
+                        killed = true;
                     }
 
                     sw.SpinOnce();
                 }
                 else
                 {
-                    isFind = true;
+                    exited = true;
                 }
             }
         }
@@ -464,19 +464,19 @@ namespace Fenriro.Infrastructure.MSOffice
             // Any failure, including an unknown handle, is treated as "not a video slide".
             try
             {
-                if (listDictionary[ptr] == null)
+                if (presentationsByHandle[ptr] == null)
                 {
                     return false;
                 }
 
-                foreach (Shape shape in listDictionary[ptr].SlideShowWindow.View.Slide.Shapes)
+                foreach (Shape shape in presentationsByHandle[ptr].SlideShowWindow.View.Slide.Shapes)
                 {
                     if (shape.Type == MsoShapeType.msoMedia)
                     {
                         // Looping is switched off and the player for the first media shape is
                         // cached in objPlayer so DisposePpt can release it.
                         shape.AnimationSettings.PlaySettings.LoopUntilStopped = MsoTriState.msoFalse;
-                        objPlayer = listDictionary[ptr].SlideShowWindow.View.Player(shape.Id);
+                        objPlayer = presentationsByHandle[ptr].SlideShowWindow.View.Player(shape.Id);
                         return true;
                     }
                 }
@@ -495,17 +495,17 @@ namespace Fenriro.Infrastructure.MSOffice
         /// <param name="ptr"></param>
         public void PlayVideo(IntPtr ptr)
         {
-            if (listDictionary[ptr] == null)
+            if (presentationsByHandle[ptr] == null)
             {
                 return;
             }
 
             // Every media shape on the current slide is played, not only the first one.
-            foreach (Shape shape in listDictionary[ptr].SlideShowWindow.View.Slide.Shapes)
+            foreach (Shape shape in presentationsByHandle[ptr].SlideShowWindow.View.Slide.Shapes)
             {
                 if (shape.Type == MsoShapeType.msoMedia)
                 {
-                    objPlayer = listDictionary[ptr].SlideShowWindow.View.Player(shape.Id);
+                    objPlayer = presentationsByHandle[ptr].SlideShowWindow.View.Player(shape.Id);
                     objPlayer.Play();
                 }
             }
@@ -517,16 +517,16 @@ namespace Fenriro.Infrastructure.MSOffice
         /// <param name="ptr"></param>
         public void PauseVideo(IntPtr ptr)
         {
-            if (listDictionary[ptr] == null)
+            if (presentationsByHandle[ptr] == null)
             {
                 return;
             }
 
-            foreach (Shape shape in listDictionary[ptr].SlideShowWindow.View.Slide.Shapes)
+            foreach (Shape shape in presentationsByHandle[ptr].SlideShowWindow.View.Slide.Shapes)
             {
                 if (shape.Type == MsoShapeType.msoMedia)
                 {
-                    objPlayer = listDictionary[ptr].SlideShowWindow.View.Player(shape.Id);
+                    objPlayer = presentationsByHandle[ptr].SlideShowWindow.View.Player(shape.Id);
                     objPlayer.Pause();
                 }
             }
@@ -540,8 +540,8 @@ namespace Fenriro.Infrastructure.MSOffice
         {
             try
             {
-                listDictionary[ptr].SlideShowWindow.Activate();
-                listDictionary[ptr].SlideShowWindow.View.Next();
+                presentationsByHandle[ptr].SlideShowWindow.Activate();
+                presentationsByHandle[ptr].SlideShowWindow.View.Next();
             }
             catch (Exception)
             {
@@ -557,8 +557,8 @@ namespace Fenriro.Infrastructure.MSOffice
         {
             try
             {
-                listDictionary[ptr].SlideShowWindow.Activate();
-                listDictionary[ptr].SlideShowWindow.View.Previous();
+                presentationsByHandle[ptr].SlideShowWindow.Activate();
+                presentationsByHandle[ptr].SlideShowWindow.View.Previous();
             }
             catch (Exception ex)
             {
@@ -575,7 +575,7 @@ namespace Fenriro.Infrastructure.MSOffice
         {
             try
             {
-                listDictionary[ptr]?.SlideShowWindow.View.GotoSlide(pageIndex, MsoTriState.msoTrue);
+                presentationsByHandle[ptr]?.SlideShowWindow.View.GotoSlide(pageIndex, MsoTriState.msoTrue);
             }
             catch (Exception ex)
             {
@@ -599,9 +599,9 @@ namespace Fenriro.Infrastructure.MSOffice
             int result = 1;
             try
             {
-                if (listDictionary[ptr] != null)
+                if (presentationsByHandle[ptr] != null)
                 {
-                    result = listDictionary[ptr].SlideShowWindow.View.GetClickCount();
+                    result = presentationsByHandle[ptr].SlideShowWindow.View.GetClickCount();
                 }
             }
             catch (Exception ex)
@@ -617,9 +617,9 @@ namespace Fenriro.Infrastructure.MSOffice
             int result = 0;
             try
             {
-                if (listDictionary[ptr] != null)
+                if (presentationsByHandle[ptr] != null)
                 {
-                    result = listDictionary[ptr].SlideShowWindow.View.GetClickIndex();
+                    result = presentationsByHandle[ptr].SlideShowWindow.View.GetClickIndex();
                 }
             }
             catch (Exception ex)
