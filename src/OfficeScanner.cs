@@ -206,8 +206,7 @@ namespace Fenriro.Infrastructure.MSOffice
                     Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                     Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
-                object isVisible = Type.Missing;
-                objDocument.Close(ref isVisible, ref missing, ref missing);
+                objDocument.Close(ref missing, ref missing, ref missing);
 
                 Marshal.ReleaseComObject(objDocument);
 
